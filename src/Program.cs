@@ -44,7 +44,7 @@ namespace pdf_install
 
                     if (splitarg.Length > 1)
                     {
-                        if (splitarg[0].ToLower().Substring(1, 1) == "p")
+                        if (splitarg[0].Length > 1 && splitarg[0].ToLower().Substring(1, 1) == "p")
                         {
                             // have /path= argunment
                             remotepath = splitarg[1];
