@@ -174,6 +174,8 @@ namespace pdf_install
                 {
                     oStreamWriteTo.Write(abBuffer, 0, iBytesRead);
                     totalBytesRead = totalBytesRead + iBytesRead;
+                    if (System.Console.IsOutputRedirected)
+                        continue;
 
                     double dIndex = (double)(totalBytesRead);
                     double dTotal = (double)abBuffer.Length;
