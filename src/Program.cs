@@ -180,7 +180,7 @@ namespace pdf_install
                     double dIndex = (double)(totalBytesRead);
                     double dTotal = (double)abBuffer.Length;
                     double dProgressPercentage = (dIndex / dTotal);
-                    int iProgressBars = (int)(dProgressPercentage * (double)20);
+                    int iProgressBars = Math.Min((int)(dProgressPercentage * (double)20), 20);
 
                     System.Console.CursorLeft = 1;
                     System.Console.Write(" [");
