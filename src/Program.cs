@@ -23,17 +23,17 @@ namespace pdf_install
                 Environment.Exit(0);
             }
 
-            bool istalled = false;
+            bool filefound = false;
             path = System.IO.Directory.GetCurrentDirectory();
             if (!path.EndsWith("\\"))
                 path = path + "\\";
             SatinCommon.g.WriteLog("Not installed. Checked to see is install file is in local folder");
             var installfname = new System.IO.FileInfo(path + filename);
-            istalled = installfname.Exists;
-            if (istalled == true)
+            filefound = installfname.Exists;
+            if (filefound == true)
                 SatinCommon.g.WriteLog("Install file found in local folder");
 
-            if (istalled == false)
+            if (filefound == false)
             {
                 SatinCommon.g.WriteLog("Looking for file in remote folder");
                 string remotepath = null;
@@ -56,7 +56,7 @@ namespace pdf_install
                             {
                                 SatinCommon.g.WriteLog("copying file from " + remotepath );
                                 installfname.CopyTo(path + filename, true);
-                                istalled = true;
+                                filefound = true;
                             }
 
                         }
@@ -65,7 +65,7 @@ namespace pdf_install
                         SatinCommon.g.WriteLog("Bad input parameter expect -path= got " + args[0]);
                 }
             }
-            if (istalled == false)
+            if (filefound == false)
             {
                 // Not in Local or remote path
                 SatinCommon.g.WriteLog("File not found in remote folder. Checking http://downloads.example/files");
@@ -75,14 +75,14 @@ namespace pdf_install
                 try
                 {
                     int cnt = DownloadFile(url, path + filename, filename);
-                    istalled = true;
+                    filefound = true;
                 }
                 catch (System.Net.WebException e)
                 {
                     SatinCommon.g.WriteLog("File not found on server " + e.Message);
                 }
             }
-            if (istalled == false)
+            if (filefound == false)
             {
                 // Still have not found file. try another server
                 SatinCommon.g.WriteLog("Checking http://mirror.example/files");
@@ -90,7 +90,7 @@ namespace pdf_install
                 try
                 {
                     int cnt = DownloadFile(url, path + filename, filename);
-                    istalled = true;
+                    filefound = true;
                 }
                 catch (System.Net.WebException e)
                 {
@@ -99,7 +99,7 @@ namespace pdf_install
             }
 
 
-            if (istalled == true)
+            if (filefound == true)
             {
                 SatinCommon.g.WriteLog("Installing ... ");
                 System.Diagnostics.Process proc = new System.Diagnostics.Process();
