@@ -74,7 +74,7 @@ namespace pdf_install
 
                 try
                 {
-                    int cnt = DownloadFile(url, path + filename, filename);
+                    DownloadFile(url, path + filename, filename);
                     filefound = true;
                 }
                 catch (System.Net.WebException e)
@@ -89,7 +89,7 @@ namespace pdf_install
                 var url = "http://www.mirror.example/files/" + filename;
                 try
                 {
-                    int cnt = DownloadFile(url, path + filename, filename);
+                    DownloadFile(url, path + filename, filename);
                     filefound = true;
                 }
                 catch (System.Net.WebException e)
