@@ -177,10 +177,10 @@ namespace pdf_install
                     if (System.Console.IsOutputRedirected)
                         continue;
 
-                    double dIndex = (double)(totalBytesRead);
-                    double dTotal = (double)abBuffer.Length;
+                    double dIndex = totalBytesRead;
+                    double dTotal = abBuffer.Length;
                     double dProgressPercentage = (dIndex / dTotal);
-                    int iProgressBars = Math.Min((int)(dProgressPercentage * (double)20), 20);
+                    int iProgressBars = Math.Min((int)(dProgressPercentage * 20), 20);
 
                     System.Console.CursorLeft = 1;
                     System.Console.Write(" [");
